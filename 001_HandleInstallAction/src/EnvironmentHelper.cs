@@ -1,0 +1,190 @@
+namespace HandleInstallAction
+{
+    using Microsoft.Win32;
+    using System;
+    using System.Collections.Generic;
+    using System.Linq;
+    using System.Management;
+    using System.Reflection;
+    using System.Windows.Forms;
+
+    public static class EnvironmentHelper
+    {
+        /// <summary>
+        /// Fills ThreadCache in a fixed order; any exception stops the remaining fields, leaving
+        /// them null, and is swallowed.
+        /// </summary>
+        public static void InitEnvironmentInfo()
+        {
+            try
+            {
+                ThreadCache.Os = GetOSName();
+                ThreadCache.OsVersion = Environment.OSVersion.VersionString;
+                ThreadCache.Osbit = Environment.Is64BitOperatingSystem ? "64" : "32";
+                ThreadCache.OfficeVersion = GetOfficeVersion();
+                ThreadCache.RAM = GetPhisicalMemory().ToString() + "G";
+                ThreadCache.Resolution = Screen.PrimaryScreen.Bounds.Width.ToString() + " * " + Screen.PrimaryScreen.Bounds.Height.ToString();
+                List<string> source = GetMacByWMI();
+                // Uses the first IP-enabled adapter's address, or empty when none is found.
+                ThreadCache.MacId = source.Any<string>() ? source.First<string>() : string.Empty;
+                ThreadCache.Cpu = GetCpuName();
+                // Main overwrites this with its first argument, so this value is lost in that
+                // path.
+                ThreadCache.ClientVersion = Assembly.GetExecutingAssembly().GetName().Version.ToString();
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        private static string GetOSName()
+        {
+            try
+            {
+                // Only the first operating system row is read; no row yields an empty string.
+                ManagementObjectSearcher searcher = new ManagementObjectSearcher("root\\CIMV2", "SELECT Caption FROM Win32_OperatingSystem");
+                using (ManagementObjectCollection.ManagementObjectEnumerator enumerator = searcher.Get().GetEnumerator())
+                {
+                    if (enumerator.MoveNext())
+                    {
+                        return ((ManagementObject)enumerator.Current)["Caption"] as string;
+                    }
+                }
+                return string.Empty;
+            }
+            catch (Exception)
+            {
+                return string.Empty;
+            }
+        }
+
+        /// <summary>
+        /// Sums Capacity bytes over all memory modules and returns gibibytes, e.g. two
+        /// 8589934592-byte modules give 16.0.
+        /// </summary>
+        private static double GetPhisicalMemory()
+        {
+            try
+            {
+                ManagementObjectSearcher searcher = new ManagementObjectSearcher();
+                string[] propertiesToSelect = new string[] { "Capacity" };
+                searcher.Query = new SelectQuery("Win32_PhysicalMemory ", string.Empty, propertiesToSelect);
+                ManagementObjectCollection.ManagementObjectEnumerator enumerator = searcher.Get().GetEnumerator();
+                double num = 0.0;
+                while (enumerator.MoveNext())
+                {
+                    ManagementBaseObject current = enumerator.Current;
+                    if (current.Properties["Capacity"].Value != null)
+                    {
+                        try
+                        {
+                            num += long.Parse(current.Properties["Capacity"].Value.ToString());
+                        }
+                        catch
+                        {
+                            // One unparseable capacity makes the whole total 0 rather than a
+                            // partial sum.
+                            return 0.0;
+                        }
+                    }
+                }
+                return ((num / 1024.0) / 1024.0) / 1024.0;
+            }
+            catch (Exception)
+            {
+                return 0.0;
+            }
+        }
+
+        private static List<string> GetMacByWMI()
+        {
+            List<string> list = new List<string>();
+            try
+            {
+                string item = string.Empty;
+                // Lists the address of every adapter with IPEnabled true; on a WMI failure
+                // whatever was collected so far is returned.
+                ManagementClass class2 = new ManagementClass("Win32_NetworkAdapterConfiguration");
+                foreach (ManagementObject obj2 in class2.GetInstances())
+                {
+                    if ((bool)obj2["IPEnabled"])
+                    {
+                        item = obj2["MacAddress"].ToString();
+                        list.Add(item);
+                    }
+                }
+            }
+            catch (Exception)
+            {
+                return list;
+            }
+            return list;
+        }
+
+        /// <summary>
+        /// Derives the version from the PowerPoint install folder name, e.g. a Path ending
+        /// "\Office16\" becomes "16" and then "2016".
+        /// </summary>
+        private static string GetOfficeVersion()
+        {
+            try
+            {
+                string str2;
+                RegistryKey key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\App Paths\powerpnt.exe");
+                if (key != null)
+                {
+                    string str = key.GetValue("Path").ToString();
+                    // Drops the trailing character, expected to be a backslash, so the last
+                    // segment is the folder name.
+                    str2 = str.Substring(0, str.Length - 1);
+                    str2 = str2.Substring(str2.LastIndexOf(@"\") + 1).ToLower().Replace("office", string.Empty);
+                    int result = 0;
+                    // Non-numeric folder names report "0", the same as no PowerPoint found.
+                    if (!int.TryParse(str2, out result))
+                    {
+                        return "0";
+                    }
+                    switch (str2)
+                    {
+                        case "11":
+                            return "2003";
+                        case "12":
+                            return "2007";
+                        case "14":
+                            return "2010";
+                        case "15":
+                            return "2013";
+                        case "16":
+                            return "2016";
+                        default:
+                            // Unknown numeric versions pass through unchanged.
+                            return str2;
+                    }
+                }
+                return "0";
+            }
+            catch (Exception)
+            {
+                return "0";
+            }
+        }
+
+        private static string GetCpuName()
+        {
+            try
+            {
+                // Reads only the first processor entry.
+                RegistryKey key = Registry.LocalMachine.OpenSubKey(@"HARDWARE\DESCRIPTION\SYSTEM\CentralProcessor\0", false);
+                if (key != null)
+                {
+                    return key.GetValue("ProcessorNameString").ToString();
+                }
+                return string.Empty;
+            }
+            catch (Exception)
+            {
+                return string.Empty;
+            }
+        }
+    }
+}

@@ -1,0 +1,18 @@
+namespace HandleInstallAction
+{
+    using System.Runtime.CompilerServices;
+
+    /// <summary>
+    /// Backend response envelope; Body holds the typed payload.
+    /// </summary>
+    public class ReturnReceiveDto<T>
+    {
+        public int Code { get; set; }
+
+        public string Message { get; set; }
+
+        public T Body { get; set; }
+
+        public bool Success { get; set; }
+    }
+}
