@@ -11,7 +11,7 @@ namespace PrepareLesson.Model
         public string className { get; set; }
         public int lessonId { get; set; }
         public string stageId { get; set; }
-        public List<Subject> subjects { get; set; } = new List<Subject>();
+        public List<SubjectInfo> subjects { get; set; } = new List<SubjectInfo>();
 
         public ClassTeacher()
         {
@@ -37,7 +37,7 @@ namespace PrepareLesson.Model
                     JArray joSubjects = jo["subjects"].ToObject<JArray>();
                     foreach (JToken item in joSubjects)
                     {
-                        Subject subject = new Subject((JObject)item);
+                        SubjectInfo subject = new SubjectInfo((JObject)item);
                         subjects.Add(subject);
                     }
                 }

@@ -1,4 +1,5 @@
 using BaseCore.Controls;
+using HandleInstallAction;
 using GalaSoft.MvvmLight.Messaging;
 using PrepareLesson.Managers;
 using PrepareLesson.ViewModel;

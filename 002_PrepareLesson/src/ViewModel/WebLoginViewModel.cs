@@ -96,9 +96,9 @@ namespace PrepareLesson.ViewModel
                 return;
             }
 
-            ThreadCache.LogInfo.Info("发送信息：" + Account.Inst.XkwUsername);
+            ThreadCache.LogInfo.Info("发送信息：" + Account.Inst.MivevoUsername);
             // Success is announced by username under the LoginWebWindow_LoginSucced token.
-            Messenger.Default.Send<string>(Account.Inst.XkwUsername, "LoginWebWindow_LoginSucced");
+            Messenger.Default.Send<string>(Account.Inst.MivevoUsername, "LoginWebWindow_LoginSucced");
         }
 
         private void Reset(string str)

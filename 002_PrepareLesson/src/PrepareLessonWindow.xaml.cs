@@ -3,11 +3,11 @@ using System.Windows;
 namespace PrepareLesson
 {
     /// <summary>
-    /// MainWindow.xaml 的交互逻辑
+    /// PrepareLessonWindow.xaml 的交互逻辑
     /// </summary>
-    public partial class MainWindow : Window
+    public partial class PrepareLessonWindow : Window
     {
-        public MainWindow()
+        public PrepareLessonWindow()
         {
             InitializeComponent();
         }
