@@ -145,6 +145,20 @@ namespace PrepareLesson.View
             Process.Start(new ProcessStartInfo((sender as Hyperlink).NavigateUri.AbsoluteUri));
         }
 
+        /// <summary>
+        /// 扫码登录：隐藏本窗口，网页登录窗口关闭且未登录时再显示
+        /// </summary>
+        private void WebLogin_Click(object sender, RoutedEventArgs e)
+        {
+            this.Hide();
+            var loginWebWindow = new LoginWebWindow();
+            loginWebWindow.ShowDialog();
+            if (string.IsNullOrEmpty(loginWebWindow.TeacherName))
+            {
+                this.Show();
+            }
+        }
+
         private async void LoginImpl(bool isAutoLogin = false)
         {
 			_UserName = UserNameTextBox.Text;
