@@ -141,13 +141,10 @@ namespace CefSharp
 
     public class LoadErrorEventArgs : EventArgs
     {
-        public LoadErrorEventArgs(string failedUrl, CefErrorCode errorCode)
+        public LoadErrorEventArgs(CefErrorCode errorCode)
         {
-            FailedUrl = failedUrl;
             ErrorCode = errorCode;
         }
-
-        public string FailedUrl { get; }
 
         public CefErrorCode ErrorCode { get; }
     }

@@ -50,7 +50,7 @@ namespace CefSharp.Wpf
         {
             if (IsDisposed)
             {
-                LoadError?.Invoke(this, new LoadErrorEventArgs(url, CefErrorCode.Failed));
+                LoadError?.Invoke(this, new LoadErrorEventArgs(CefErrorCode.Failed));
                 return;
             }
             address = url;

@@ -30,7 +30,6 @@ namespace LessonApi
 
         public LessonApiServer(string prefix, LessonApiSettings settings)
         {
-            Prefix = prefix;
             Settings = settings;
             listener.Prefixes.Add(prefix);
             routes = new Dictionary<string, Func<HttpListenerRequest, Reply>>
@@ -43,8 +42,6 @@ namespace LessonApi
                 { "GET /ibook/client/version", ClientVersion }
             };
         }
-
-        public string Prefix { get; }
 
         public LessonApiSettings Settings { get; }
 
