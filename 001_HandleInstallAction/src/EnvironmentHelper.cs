@@ -66,29 +66,34 @@ namespace HandleInstallAction
         {
             try
             {
-                ManagementObjectSearcher searcher = new ManagementObjectSearcher();
-                string[] propertiesToSelect = new string[] { "Capacity" };
-                searcher.Query = new SelectQuery("Win32_PhysicalMemory ", string.Empty, propertiesToSelect);
-                ManagementObjectCollection.ManagementObjectEnumerator enumerator = searcher.Get().GetEnumerator();
-                double num = 0.0;
-                while (enumerator.MoveNext())
+                using (ManagementObjectSearcher searcher = new ManagementObjectSearcher())
                 {
-                    ManagementBaseObject current = enumerator.Current;
-                    if (current.Properties["Capacity"].Value != null)
+                    string[] propertiesToSelect = new string[] { "Capacity" };
+                    searcher.Query = new SelectQuery("Win32_PhysicalMemory ", string.Empty, propertiesToSelect);
+                    using (ManagementObjectCollection collection = searcher.Get())
+                    using (ManagementObjectCollection.ManagementObjectEnumerator enumerator = collection.GetEnumerator())
                     {
-                        try
+                        double num = 0.0;
+                        while (enumerator.MoveNext())
                         {
-                            num += long.Parse(current.Properties["Capacity"].Value.ToString());
+                            ManagementBaseObject current = enumerator.Current;
+                            if (current.Properties["Capacity"].Value != null)
+                            {
+                                try
+                                {
+                                    num += long.Parse(current.Properties["Capacity"].Value.ToString());
+                                }
+                                catch
+                                {
+                                    // One unparseable capacity makes the whole total 0 rather than a
+                                    // partial sum.
+                                    return 0.0;
+                                }
+                            }
                         }
-                        catch
-                        {
-                            // One unparseable capacity makes the whole total 0 rather than a
-                            // partial sum.
-                            return 0.0;
-                        }
+                        return ((num / 1024.0) / 1024.0) / 1024.0;
                     }
                 }
-                return ((num / 1024.0) / 1024.0) / 1024.0;
             }
             catch (Exception)
             {
@@ -104,13 +109,16 @@ namespace HandleInstallAction
                 string item = string.Empty;
                 // Lists the address of every adapter with IPEnabled true; on a WMI failure
                 // whatever was collected so far is returned.
-                ManagementClass class2 = new ManagementClass("Win32_NetworkAdapterConfiguration");
-                foreach (ManagementObject obj2 in class2.GetInstances())
+                using (ManagementClass class2 = new ManagementClass("Win32_NetworkAdapterConfiguration"))
+                using (ManagementObjectCollection instances = class2.GetInstances())
                 {
-                    if ((bool)obj2["IPEnabled"])
+                    foreach (ManagementObject obj2 in instances)
                     {
-                        item = obj2["MacAddress"].ToString();
-                        list.Add(item);
+                        if ((bool)obj2["IPEnabled"])
+                        {
+                            item = obj2["MacAddress"].ToString();
+                            list.Add(item);
+                        }
                     }
                 }
             }

@@ -25,10 +25,12 @@ namespace HandleInstallAction
                 // Result is 1 only when the registry InstallResult value is "1"; missing key or
                 // value reports 2.
                 bool flag2 = false;
-                RegistryKey key = Registry.CurrentUser.OpenSubKey(@"Software\IxroRia\PrepareLesson\Set");
-                if ((key != null) && (key.GetValue("InstallResult") != null))
+                using (RegistryKey key = Registry.CurrentUser.OpenSubKey(@"Software\IxroRia\PrepareLesson\Set"))
                 {
-                    flag2 = key.GetValue("InstallResult").ToString() == "1";
+                    if ((key != null) && (key.GetValue("InstallResult") != null))
+                    {
+                        flag2 = key.GetValue("InstallResult").ToString() == "1";
+                    }
                 }
                 SaveInstallUserAction(flag ? 1 : 2, flag2 ? 1 : 2);
             }

@@ -57,14 +57,14 @@ namespace PrepareLesson
                     cefSettings.LogSeverity = LogSeverity.Disable;
                     cefSettings.WindowlessRenderingEnabled = true;
                     cefSettings.CefCommandLineArgs.Add("disable-gpu", "1");
-                    cefSettings.CefCommandLineArgs.Add("disable-web-security", "1");
                     CefSharpSettings.LegacyJavascriptBindingEnabled = true;
                     Cef.Initialize(cefSettings, performDependencyCheck: false, browserProcessHandler:null);
                     Cef.EnableHighDPISupport();
                     ValvoroUtil.CreateProfiles();
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    ThreadCache.LogError.Error("初始化浏览器出错", ex);
                 }
             }
             else
@@ -105,7 +105,7 @@ namespace PrepareLesson
             {
                 msg += ex.Message;
                 ThreadCache.LogError.Error("App CurrentDomain Crashed:", ex);
-                Console.WriteLine("App CurrentDomain Crashed:", ex);
+                Console.WriteLine("App CurrentDomain Crashed:\r\n" + ex);
             }
             else
             {

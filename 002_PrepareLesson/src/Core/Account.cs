@@ -280,7 +280,11 @@ namespace PrepareLesson.Core
             var cookies = new Dictionary<string, string>();
             foreach (var item in mivevoLoginCookies)
             {
-                cookies.Add(item.Name, item.Value);
+                // The same name can come from the host and its parent domain; the first one is kept.
+                if (!cookies.ContainsKey(item.Name))
+                {
+                    cookies.Add(item.Name, item.Value);
+                }
             }
             //退出登陆
             var logoutTask = RestSharpClient.Default.GetAsync(LogoutUrl, cookies);

@@ -50,9 +50,9 @@ namespace PrepareLesson.Managers
                 }
                 else
                 {
-                    // A key without a "Path" value makes GetValue return null, which throws here
-                    // and reaches the catch.
-                    strPath = reg.GetValue("Path").ToString();
+                    // A key without a "Path" value makes GetValue return null, which counts as no
+                    // Office, so the alternative suite is tried.
+                    strPath = reg.GetValue("Path")?.ToString();
                     if (string.IsNullOrEmpty(strPath))
                     {
                         gIsOffice = "您的电脑系统未安装office，为保证您能正常使用编辑功能，请先安装office2010及以上版本。office安装问题，可加QQ群123456789咨询。";
@@ -77,6 +77,7 @@ namespace PrepareLesson.Managers
                         }
                     }
                 }
+                reg?.Close();
 
                 var appPath = string.Empty;
                 // Any Office problem switches to the alternative suite. The message is returned
@@ -99,7 +100,8 @@ namespace PrepareLesson.Managers
                     {
                         // Here the default value holds the full executable path, unlike Office's
                         // folder-only "Path".
-                        strPath = regWPS.GetValue(string.Empty).ToString();
+                        strPath = regWPS.GetValue(string.Empty)?.ToString();
+                        regWPS.Close();
                         if (string.IsNullOrEmpty(strPath))
                         {
                             return gIsOffice;
@@ -174,7 +176,7 @@ namespace PrepareLesson.Managers
                 }
                 else
                 {
-                    strPath = reg.GetValue("Path").ToString();
+                    strPath = reg.GetValue("Path")?.ToString();
                     if (string.IsNullOrEmpty(strPath))
                     {
                         gIsOffice = "您的电脑系统未安装office，为保证您能正常使用编辑功能，请先安装office2010及以上版本。office安装问题，可加QQ群123456789咨询。";
@@ -197,6 +199,7 @@ namespace PrepareLesson.Managers
                         }
                     }
                 }
+                reg?.Close();
 
                 var appPath = string.Empty;
                 if (!string.IsNullOrEmpty(gIsOffice))
@@ -213,7 +216,8 @@ namespace PrepareLesson.Managers
                     }
                     else
                     {
-                        strPath = regWPS.GetValue(string.Empty).ToString();
+                        strPath = regWPS.GetValue(string.Empty)?.ToString();
+                        regWPS.Close();
                         if (string.IsNullOrEmpty(strPath))
                         {
                             return gIsOffice;

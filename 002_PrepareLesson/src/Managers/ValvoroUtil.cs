@@ -62,10 +62,13 @@ namespace PrepareLesson.Managers
         {
             // OpenDefaultSubKey returns null when the key has not been created, so this throws
             // unless CreateProfiles ran first.
-            var value = OpenDefaultSubKey().GetValue(keyName);
-            if (value != null)
+            using (var key = OpenDefaultSubKey())
             {
-                return value.ToString();
+                var value = key.GetValue(keyName);
+                if (value != null)
+                {
+                    return value.ToString();
+                }
             }
             // A missing value and an empty string value both come back as "", so callers cannot
             // tell them apart.
@@ -97,7 +100,10 @@ namespace PrepareLesson.Managers
         /// <param name="val"></param>
         public static void SetProfileString(string keyName, string val)
         {
-            OpenDefaultSubKey().SetValue(keyName, val);
+            using (var key = OpenDefaultSubKey())
+            {
+                key.SetValue(keyName, val);
+            }
         }
 
         /// <summary>
@@ -237,8 +243,7 @@ namespace PrepareLesson.Managers
             System.Net.Http.HttpContent httpContent = null;
             if (!parm)
             {
-                // Keys and values are sent exactly as given; GetWebStyleFormData does not escape
-                // them.
+                // GetWebStyleFormData escapes the values, so the body is valid form data.
                 httpContent = new System.Net.Http.ByteArrayContent(Encoding.UTF8.GetBytes(GetWebStyleFormData(datas)))
                 {
                     Headers = { ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue("application/x-www-form-urlencoded")},
@@ -312,8 +317,8 @@ namespace PrepareLesson.Managers
         }
 
         /// <summary>
-        /// Joins pairs as k1=v1&amp;k2=v2 in dictionary enumeration order; an empty dictionary
-        /// gives "".
+        /// Joins pairs as k1=v1&amp;k2=v2 in dictionary enumeration order, each value URL-encoded;
+        /// an empty dictionary gives "".
         /// </summary>
         public static string GetWebStyleFormData(Dictionary<string, string> formData)
         {
@@ -324,11 +329,11 @@ namespace PrepareLesson.Managers
                 if (fistParam)
                 {
                     fistParam = false;
-                    sb.AppendFormat("{0}={1}", param.Key, param.Value);
+                    sb.AppendFormat("{0}={1}", param.Key, System.Web.HttpUtility.UrlEncode(param.Value));
                 }
                 else
                 {
-                    sb.AppendFormat("&{0}={1}", param.Key, param.Value);
+                    sb.AppendFormat("&{0}={1}", param.Key, System.Web.HttpUtility.UrlEncode(param.Value));
                 }
             }
             return sb.ToString();
@@ -467,9 +472,8 @@ namespace PrepareLesson.Managers
                 }
                 else
                 {
-                    // Hex is lower-case and not zero-padded: a space (32) gives "%20", but byte 10
-                    // gives "%a", not "%0a".
-                    sb.Append("%" + System.Convert.ToString(byStr[i], 16));
+                    // Hex is lower-case and two digits: a space (32) gives "%20", byte 10 gives "%0a".
+                    sb.Append("%" + byStr[i].ToString("x2"));
                 }
             }
             return (sb.ToString());

@@ -119,8 +119,8 @@ namespace PrepareLesson.View
 
         /// <summary>
         /// This hides Window.Close, so every close made through this class first waits
-        /// synchronously for LogoutAsync. If the first logout throws, it is tried once more and
-        /// base.Close runs at that point.
+        /// synchronously for LogoutAsync. If the first logout throws, it is tried once more, a
+        /// second failure is logged, and base.Close runs at that point.
         /// </summary>
         private void Close()
         {
@@ -131,7 +131,14 @@ namespace PrepareLesson.View
             catch (Exception ex)
             {
                 ThreadCache.LogError.Error("退出问题：" + ex.Message);
-                Account.Inst.LogoutAsync().ConfigureAwait(false).GetAwaiter().GetResult();
+                try
+                {
+                    Account.Inst.LogoutAsync().ConfigureAwait(false).GetAwaiter().GetResult();
+                }
+                catch (Exception retryEx)
+                {
+                    ThreadCache.LogError.Error("退出问题：" + retryEx.Message);
+                }
                 base.Close();
             }
 

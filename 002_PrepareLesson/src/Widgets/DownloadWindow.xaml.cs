@@ -59,13 +59,14 @@ namespace PrepareLesson.Widgets
         {
             var screen = o as DownloadWindow;
             FileStream fs = null;
+            HttpWebResponse response = null;
             try
             {
                 HttpWebRequest request = WebRequest.Create(screen.url) as HttpWebRequest;
                 request.Method = "GET";
                 request.UserAgent = "Mozilla/5.0 (Windows NT 6.3; WOW64; Trident/7.0; rv:11.0) like Gecko";
                 request.Timeout = -1;
-                HttpWebResponse response = request.GetResponse() as HttpWebResponse;
+                response = request.GetResponse() as HttpWebResponse;
                 var contentLen = response.ContentLength;
                 fs = new FileStream(screen.filePath, FileMode.Create);
                 long totalRead = 0;
@@ -126,6 +127,7 @@ namespace PrepareLesson.Widgets
             finally
             {
                 fs?.Dispose();
+                response?.Close();
                 if (!screen.downOk)
                 {
                     try

@@ -50,13 +50,16 @@ namespace PrepareLesson.Core.Helpers
         {
             try
             {
-                var osInfo = new ManagementObjectSearcher(@"root\CIMV2",
-                "SELECT Caption FROM Win32_OperatingSystem");
-                // Only the first result row is read; an empty result gives an empty string.
-                foreach (var oj in osInfo.Get())
+                using (var osInfo = new ManagementObjectSearcher(@"root\CIMV2",
+                "SELECT Caption FROM Win32_OperatingSystem"))
+                using (var results = osInfo.Get())
                 {
-                    var os = oj as ManagementObject;
-                    return os?["Caption"] as string;
+                    // Only the first result row is read; an empty result gives an empty string.
+                    foreach (var oj in results)
+                    {
+                        var os = oj as ManagementObject;
+                        return os?["Caption"] as string;
+                    }
                 }
                 return string.Empty;
             }
@@ -75,32 +78,36 @@ namespace PrepareLesson.Core.Helpers
         {
             try
             {
-                var searcher = new ManagementObjectSearcher();
-                // Capacity is bytes per module; the modules are summed.
-                searcher.Query = new SelectQuery("Win32_PhysicalMemory ", "", new[] { "Capacity" });
-                var collection = searcher.Get();
-                var enumerator = collection.GetEnumerator();
-                double capacity = 0;
-                while (enumerator.MoveNext())
+                using (var searcher = new ManagementObjectSearcher())
                 {
-                    ManagementBaseObject baseObj = enumerator.Current;
-                    if (baseObj.Properties["Capacity"].Value != null)
+                    // Capacity is bytes per module; the modules are summed.
+                    searcher.Query = new SelectQuery("Win32_PhysicalMemory ", "", new[] { "Capacity" });
+                    using (var collection = searcher.Get())
+                    using (var enumerator = collection.GetEnumerator())
                     {
-                        try
+                        double capacity = 0;
+                        while (enumerator.MoveNext())
                         {
-                            capacity += long.Parse(baseObj.Properties["Capacity"].Value.ToString());
+                            ManagementBaseObject baseObj = enumerator.Current;
+                            if (baseObj.Properties["Capacity"].Value != null)
+                            {
+                                try
+                                {
+                                    capacity += long.Parse(baseObj.Properties["Capacity"].Value.ToString());
+                                }
+                                catch
+                                {
+                                    // One unparsable capacity discards the whole total and reports 0
+                                    // rather than a partial sum.
+                                    return 0.0;
+                                }
+                            }
                         }
-                        catch
-                        {
-                            // One unparsable capacity discards the whole total and reports 0
-                            // rather than a partial sum.
-                            return 0.0;
-                        }
+
+                        // Bytes to GiB; for example 17179869184 bytes gives 16.
+                        return capacity / 1024.0 / 1024 / 1024;
                     }
                 }
-
-                // Bytes to GiB; for example 17179869184 bytes gives 16.
-                return capacity / 1024.0 / 1024 / 1024;
             }
             catch (Exception e)
             {
@@ -119,15 +126,18 @@ namespace PrepareLesson.Core.Helpers
             try
             {
                 var str = string.Empty;
-                var mc = new ManagementClass("Win32_NetworkAdapterConfiguration");
-                foreach (var o in mc.GetInstances())
+                using (var mc = new ManagementClass("Win32_NetworkAdapterConfiguration"))
+                using (var instances = mc.GetInstances())
                 {
-                    // Adapters without an IP binding are skipped so virtual or disabled ones do
-                    // not supply the MAC.
-                    if ((bool)o["IPEnabled"])
+                    foreach (var o in instances)
                     {
-                        str = o["MacAddress"].ToString();
-                        addresses.Add(str);
+                        // Adapters without an IP binding are skipped so virtual or disabled ones do
+                        // not supply the MAC.
+                        if ((bool)o["IPEnabled"])
+                        {
+                            str = o["MacAddress"].ToString();
+                            addresses.Add(str);
+                        }
                     }
                 }
             }
@@ -145,35 +155,37 @@ namespace PrepareLesson.Core.Helpers
         {
             try
             {
-                var key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\App Paths\powerpnt.exe");
-                if (key != null)
+                using (var key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\App Paths\powerpnt.exe"))
                 {
-                    var value = key.GetValue("Path").ToString();
-                    var path = value.TrimEnd('\\');
-                    // Takes the last folder of the PowerPoint path; for example "...\Office16\"
-                    // becomes "16".
-                    var version = path.Substring(path.LastIndexOf("\\") + 1).ToLower().Replace("office", string.Empty);
-                    var verVal = 0;
-                    // A non-numeric folder name yields "0"; unmapped numbers are returned as they
-                    // are.
-                    if (!int.TryParse(version, out verVal))
+                    if (key != null)
                     {
-                        return "0";
-                    }
-                    switch (version)
-                    {
-                        case "11":
-                            return "2003";
-                        case "12":
-                            return "2007";
-                        case "14":
-                            return "2010";
-                        case "15":
-                            return "2013";
-                        case "16":
-                            return "2016";
-                        default:
-                            return version;
+                        var value = key.GetValue("Path").ToString();
+                        var path = value.TrimEnd('\\');
+                        // Takes the last folder of the PowerPoint path; for example "...\Office16\"
+                        // becomes "16".
+                        var version = path.Substring(path.LastIndexOf("\\") + 1).ToLower().Replace("office", string.Empty);
+                        var verVal = 0;
+                        // A non-numeric folder name yields "0"; unmapped numbers are returned as they
+                        // are.
+                        if (!int.TryParse(version, out verVal))
+                        {
+                            return "0";
+                        }
+                        switch (version)
+                        {
+                            case "11":
+                                return "2003";
+                            case "12":
+                                return "2007";
+                            case "14":
+                                return "2010";
+                            case "15":
+                                return "2013";
+                            case "16":
+                                return "2016";
+                            default:
+                                return version;
+                        }
                     }
                 }
                 return "0";
@@ -190,10 +202,12 @@ namespace PrepareLesson.Core.Helpers
             try
             {
                 // Reads only the first processor entry as the CPU name.
-                var key = Registry.LocalMachine.OpenSubKey(@"HARDWARE\DESCRIPTION\SYSTEM\CentralProcessor\0");
-                if (key != null)
+                using (var key = Registry.LocalMachine.OpenSubKey(@"HARDWARE\DESCRIPTION\SYSTEM\CentralProcessor\0"))
                 {
-                    return key.GetValue("ProcessorNameString").ToString();
+                    if (key != null)
+                    {
+                        return key.GetValue("ProcessorNameString").ToString();
+                    }
                 }
                 return string.Empty;
             }

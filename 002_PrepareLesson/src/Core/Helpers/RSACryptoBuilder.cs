@@ -12,8 +12,8 @@ namespace PrepareLesson.Core.Helpers
 
         private const string MivevoRsaPublicKeyXmlRelativePath = @"Resources/Secret/MivevoRsaPublicKey.xml";
         /// <summary>
-        /// Keyed by the MD5 of the key text so each distinct public key builds its helper once; the
-        /// dictionary is not locked, so concurrent first calls can race.
+        /// Keyed by the MD5 of the key text so each distinct public key builds its helper once; Build
+        /// locks the dictionary, so concurrent first calls build one helper.
         /// </summary>
         private static readonly Dictionary<string, RSACryptoServiceHelper> RSACryptoServices;
         private static readonly string DefaultPublicKey; 
@@ -53,12 +53,15 @@ namespace PrepareLesson.Core.Helpers
         public static RSACryptoServiceHelper Build(string publicKey)
         {
             var md5 = HashHelper.MD5String(publicKey);
-            if (!RSACryptoServices.ContainsKey(md5))
+            lock (RSACryptoServices)
             {
-                var cs = new RSACryptoServiceHelper(publicKey);
-                RSACryptoServices.Add(md5, cs);
+                if (!RSACryptoServices.ContainsKey(md5))
+                {
+                    var cs = new RSACryptoServiceHelper(publicKey);
+                    RSACryptoServices.Add(md5, cs);
+                }
+                return RSACryptoServices[md5];
             }
-            return RSACryptoServices[md5];
         }  
         #endregion
     }
