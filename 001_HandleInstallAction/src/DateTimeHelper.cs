@@ -8,18 +8,18 @@ namespace HandleInstallAction
         {
             // Timestamps are read as milliseconds since 1970-01-01 08:00 local wall time, so 0
             // gives 1970-01-01 08:00.
-            return new DateTime(0x7b2, 1, 1, 8, 0, 0).AddMilliseconds((double)timeStamps);
+            return new DateTime(1970, 1, 1, 8, 0, 0).AddMilliseconds(timeStamps);
         }
         public static DateTime ToDateTimeSecond(long timeStamps)
         {
-            return new DateTime(0x7b2, 1, 1, 8, 0, 0).AddSeconds((double)timeStamps);
+            return new DateTime(1970, 1, 1, 8, 0, 0).AddSeconds(timeStamps);
         }
         /// <summary>
         /// Returns Unix epoch milliseconds as a decimal string.
         /// </summary>
         public static string GetTimeStamp()
         {
-            TimeSpan span = DateTime.UtcNow - new DateTime(0x7b2, 1, 1, 0, 0, 0, 0);
+            TimeSpan span = DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, 0);
             return Convert.ToInt64(span.TotalMilliseconds).ToString();
         }
     }

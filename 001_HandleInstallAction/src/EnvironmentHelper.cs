@@ -24,9 +24,9 @@ namespace HandleInstallAction
                 ThreadCache.OfficeVersion = GetOfficeVersion();
                 ThreadCache.RAM = GetPhisicalMemory().ToString() + "G";
                 ThreadCache.Resolution = Screen.PrimaryScreen.Bounds.Width.ToString() + " * " + Screen.PrimaryScreen.Bounds.Height.ToString();
-                List<string> source = GetMacByWMI();
+                List<string> macAddresses = GetMacByWMI();
                 // Uses the first IP-enabled adapter's address, or empty when none is found.
-                ThreadCache.MacId = source.Any<string>() ? source.First<string>() : string.Empty;
+                ThreadCache.MacId = macAddresses.Any() ? macAddresses.First() : string.Empty;
                 ThreadCache.Cpu = GetCpuName();
                 // Main overwrites this with its first argument, so this value is lost in that
                 // path.
@@ -68,12 +68,11 @@ namespace HandleInstallAction
             {
                 using (ManagementObjectSearcher searcher = new ManagementObjectSearcher())
                 {
-                    string[] propertiesToSelect = new string[] { "Capacity" };
-                    searcher.Query = new SelectQuery("Win32_PhysicalMemory ", string.Empty, propertiesToSelect);
+                    searcher.Query = new SelectQuery("Win32_PhysicalMemory ", string.Empty, new[] { "Capacity" });
                     using (ManagementObjectCollection collection = searcher.Get())
                     using (ManagementObjectCollection.ManagementObjectEnumerator enumerator = collection.GetEnumerator())
                     {
-                        double num = 0.0;
+                        double capacity = 0.0;
                         while (enumerator.MoveNext())
                         {
                             ManagementBaseObject current = enumerator.Current;
@@ -81,7 +80,7 @@ namespace HandleInstallAction
                             {
                                 try
                                 {
-                                    num += long.Parse(current.Properties["Capacity"].Value.ToString());
+                                    capacity += long.Parse(current.Properties["Capacity"].Value.ToString());
                                 }
                                 catch
                                 {
@@ -91,7 +90,7 @@ namespace HandleInstallAction
                                 }
                             }
                         }
-                        return ((num / 1024.0) / 1024.0) / 1024.0;
+                        return capacity / 1024.0 / 1024.0 / 1024.0;
                     }
                 }
             }
@@ -106,18 +105,16 @@ namespace HandleInstallAction
             List<string> list = new List<string>();
             try
             {
-                string item = string.Empty;
                 // Lists the address of every adapter with IPEnabled true; on a WMI failure
                 // whatever was collected so far is returned.
-                using (ManagementClass class2 = new ManagementClass("Win32_NetworkAdapterConfiguration"))
-                using (ManagementObjectCollection instances = class2.GetInstances())
+                using (ManagementClass adapterClass = new ManagementClass("Win32_NetworkAdapterConfiguration"))
+                using (ManagementObjectCollection instances = adapterClass.GetInstances())
                 {
-                    foreach (ManagementObject obj2 in instances)
+                    foreach (ManagementObject adapter in instances)
                     {
-                        if ((bool)obj2["IPEnabled"])
+                        if ((bool)adapter["IPEnabled"])
                         {
-                            item = obj2["MacAddress"].ToString();
-                            list.Add(item);
+                            list.Add(adapter["MacAddress"].ToString());
                         }
                     }
                 }
@@ -137,22 +134,21 @@ namespace HandleInstallAction
         {
             try
             {
-                string str2;
                 RegistryKey key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\App Paths\powerpnt.exe");
                 if (key != null)
                 {
-                    string str = key.GetValue("Path").ToString();
+                    string path = key.GetValue("Path").ToString();
                     // Drops the trailing character, expected to be a backslash, so the last
                     // segment is the folder name.
-                    str2 = str.Substring(0, str.Length - 1);
-                    str2 = str2.Substring(str2.LastIndexOf(@"\") + 1).ToLower().Replace("office", string.Empty);
+                    string version = path.Substring(0, path.Length - 1);
+                    version = version.Substring(version.LastIndexOf(@"\") + 1).ToLower().Replace("office", string.Empty);
                     int result = 0;
                     // Non-numeric folder names report "0", the same as no PowerPoint found.
-                    if (!int.TryParse(str2, out result))
+                    if (!int.TryParse(version, out result))
                     {
                         return "0";
                     }
-                    switch (str2)
+                    switch (version)
                     {
                         case "11":
                             return "2003";
@@ -166,7 +162,7 @@ namespace HandleInstallAction
                             return "2016";
                         default:
                             // Unknown numeric versions pass through unchanged.
-                            return str2;
+                            return version;
                     }
                 }
                 return "0";

@@ -15,7 +15,7 @@ namespace HandleInstallAction
         /// <summary>
         /// Request timeout in milliseconds: 10000.
         /// </summary>
-        public const int DefultTimeout = 0x2710;
+        public const int DefultTimeout = 10000;
 
         private static string BaseUri { get; set; }
 
@@ -84,8 +84,8 @@ namespace HandleInstallAction
                 {
                     // On a non-200 status, a "message" field from a JSON body becomes Desc; an
                     // empty body gives the generic failure text.
-                    object obj2 = JsonConvert.DeserializeObject(response.Content);
-                    if (obj2 == null)
+                    object content = JsonConvert.DeserializeObject(response.Content);
+                    if (content == null)
                     {
                         return new ResultWrapper<T>
                         {
@@ -93,13 +93,13 @@ namespace HandleInstallAction
                             Desc = "请求失败"
                         };
                     }
-                    JObject obj3 = JObject.Parse(obj2.ToString());
-                    if ((obj3 != null) && obj3.ContainsKey("message"))
+                    JObject json = JObject.Parse(content.ToString());
+                    if ((json != null) && json.ContainsKey("message"))
                     {
                         return new ResultWrapper<T>
                         {
                             State = false,
-                            Desc = obj3["message"].ToString()
+                            Desc = json["message"].ToString()
                         };
                     }
                     return new ResultWrapper<T>

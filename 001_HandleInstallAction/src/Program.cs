@@ -17,22 +17,22 @@ namespace HandleInstallAction
                 ThreadCache.ClientVersion = (args.Length == 0) ? string.Empty : args[0];
                 // Install type is 1 unless a second argument is given and is not "1", which gives
                 // 2.
-                bool flag = true;
+                bool isInstallTypeOne = true;
                 if ((args.Length > 1) && (args[1] != "1"))
                 {
-                    flag = false;
+                    isInstallTypeOne = false;
                 }
                 // Result is 1 only when the registry InstallResult value is "1"; missing key or
                 // value reports 2.
-                bool flag2 = false;
+                bool isInstallResultOne = false;
                 using (RegistryKey key = Registry.CurrentUser.OpenSubKey(@"Software\IxroRia\PrepareLesson\Set"))
                 {
                     if ((key != null) && (key.GetValue("InstallResult") != null))
                     {
-                        flag2 = key.GetValue("InstallResult").ToString() == "1";
+                        isInstallResultOne = key.GetValue("InstallResult").ToString() == "1";
                     }
                 }
-                SaveInstallUserAction(flag ? 1 : 2, flag2 ? 1 : 2);
+                SaveInstallUserAction(isInstallTypeOne ? 1 : 2, isInstallResultOne ? 1 : 2);
             }
             catch (Exception exception)
             {

@@ -8,7 +8,7 @@ namespace HandleInstallAction
     {
         protected const string DEFAULTDESC = "抱歉,处理您的请求时出错。";
 
-        public ResultWrapper(bool state = false, string desc = "抱歉,处理您的请求时出错。")
+        public ResultWrapper(bool state = false, string desc = DEFAULTDESC)
         {
             this.State = state;
             this.Desc = desc;

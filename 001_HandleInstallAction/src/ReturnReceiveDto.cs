@@ -1,7 +1,5 @@
 namespace HandleInstallAction
 {
-    using System.Runtime.CompilerServices;
-
     /// <summary>
     /// Backend response envelope; Body holds the typed payload.
     /// </summary>

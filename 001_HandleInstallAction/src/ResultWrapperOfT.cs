@@ -5,7 +5,7 @@ namespace HandleInstallAction
     /// </summary>
     public class ResultWrapper<T> : ResultWrapper
     {
-        public ResultWrapper() : base(false, "抱歉,处理您的请求时出错。")
+        public ResultWrapper() : base(false, DEFAULTDESC)
         {
         }
 
