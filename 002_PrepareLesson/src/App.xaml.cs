@@ -52,8 +52,7 @@ namespace PrepareLesson
                         cefSettings.CefCommandLineArgs.Add("enable-system-flash", "1");
                     }
                     cefSettings.CachePath = Path.GetTempPath() + "\\xkwcef3";
-                    var temp = Path.GetTempPath() + "cefsharp-debug.log";
-                    cefSettings.LogFile = temp;
+                    cefSettings.LogFile = Path.GetTempPath() + "cefsharp-debug.log";
                     cefSettings.LogSeverity = LogSeverity.Disable;
                     cefSettings.WindowlessRenderingEnabled = true;
                     cefSettings.CefCommandLineArgs.Add("disable-gpu", "1");
@@ -72,11 +71,11 @@ namespace PrepareLesson
                 Process current = Process.GetCurrentProcess();
                 Process process = null;
                 Process[] processesByName = Process.GetProcessesByName("PrepareLesson");
-                foreach (Process process2 in processesByName)
+                foreach (Process other in processesByName)
                 {
-                    if (process2.Id != current.Id)
+                    if (other.Id != current.Id)
                     {
-                        process = process2;
+                        process = other;
                         break;
                     }
                 }

@@ -184,31 +184,31 @@ namespace PrepareLesson.Core
         #region 只返回非子窗口
         public static IntPtr GetCurrentWindowHandle(Process process)
         {
-            IntPtr ptr = IntPtr.Zero;
-            uint num = (uint)process.Id;
+            IntPtr handle = IntPtr.Zero;
+            uint processId = (uint)process.Id;
             // processWnd caches one window per process id; a cached handle is reused only while
             // IsWindow still reports it valid.
-            object obj2 = processWnd[num];
-            if (obj2 != null)
+            object cached = processWnd[processId];
+            if (cached != null)
             {
-                ptr = (IntPtr)obj2;
-                if ((ptr != IntPtr.Zero) && IsWindow(ptr))
+                handle = (IntPtr)cached;
+                if ((handle != IntPtr.Zero) && IsWindow(handle))
                 {
-                    return ptr;
+                    return handle;
                 }
-                ptr = IntPtr.Zero;
+                handle = IntPtr.Zero;
             }
             // EnumWindows returns false both on failure and when the callback stops early; last
             // error 0, set by the callback, marks the early stop as a match.
-            if (!EnumWindows(new WNDENUMPROC(MessageHelper.EnumWindowsProc), num) && (Marshal.GetLastWin32Error() == 0))
+            if (!EnumWindows(new WNDENUMPROC(MessageHelper.EnumWindowsProc), processId) && (Marshal.GetLastWin32Error() == 0))
             {
-                obj2 = processWnd[num];
-                if (obj2 != null)
+                cached = processWnd[processId];
+                if (cached != null)
                 {
-                    ptr = (IntPtr)obj2;
+                    handle = (IntPtr)cached;
                 }
             }
-            return ptr;
+            return handle;
         }
 
         [DllImport("user32.dll", SetLastError = true)]

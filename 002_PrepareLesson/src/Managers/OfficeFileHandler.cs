@@ -38,7 +38,7 @@ namespace PrepareLesson.Managers
         {
             try
             {
-                var gIsOffice = string.Empty;
+                var officeError = string.Empty;
                 string strPath = string.Empty;
                 string officePathRegistry = string.Empty;
                 RegistryKey reg =
@@ -46,7 +46,7 @@ namespace PrepareLesson.Managers
                         @"SOFTWARE\Microsoft\Windows\CurrentVersion\App Paths\powerpnt.exe");
                 if (reg == null)
                 {
-                    gIsOffice = "您的电脑系统未安装office，为保证您能正常使用编辑功能，请先安装office2010及以上版本。office安装问题，可加QQ群123456789咨询。";
+                    officeError = "您的电脑系统未安装office，为保证您能正常使用编辑功能，请先安装office2010及以上版本。office安装问题，可加QQ群123456789咨询。";
                 }
                 else
                 {
@@ -55,7 +55,7 @@ namespace PrepareLesson.Managers
                     strPath = reg.GetValue("Path")?.ToString();
                     if (string.IsNullOrEmpty(strPath))
                     {
-                        gIsOffice = "您的电脑系统未安装office，为保证您能正常使用编辑功能，请先安装office2010及以上版本。office安装问题，可加QQ群123456789咨询。";
+                        officeError = "您的电脑系统未安装office，为保证您能正常使用编辑功能，请先安装office2010及以上版本。office安装问题，可加QQ群123456789咨询。";
                     }
                     else
                     {
@@ -69,11 +69,11 @@ namespace PrepareLesson.Managers
                         int version = 0;
                         if (!int.TryParse(officeVersion, out version))
                         {
-                            gIsOffice = "您安装的office版本过低，为保证您能正常使用编辑功能，在PPT和Word中引用示例平台资源，请您将office升级为2007及以上版本。office安装问题，可加QQ群123456789咨询。";
+                            officeError = "您安装的office版本过低，为保证您能正常使用编辑功能，在PPT和Word中引用示例平台资源，请您将office升级为2007及以上版本。office安装问题，可加QQ群123456789咨询。";
                         }
                         else if (version < 14)
                         {
-                            gIsOffice = "您安装的office版本过低，为保证您能正常使用编辑功能，在PPT和Word中引用示例平台资源，请您将office升级为2010及以上版本。office安装问题，可加QQ群123456789咨询。";
+                            officeError = "您安装的office版本过低，为保证您能正常使用编辑功能，在PPT和Word中引用示例平台资源，请您将office升级为2010及以上版本。office安装问题，可加QQ群123456789咨询。";
                         }
                     }
                 }
@@ -82,7 +82,7 @@ namespace PrepareLesson.Managers
                 var appPath = string.Empty;
                 // Any Office problem switches to the alternative suite. The message is returned
                 // only when that is also missing.
-                if (!string.IsNullOrEmpty(gIsOffice))
+                if (!string.IsNullOrEmpty(officeError))
                 {
                     RegistryKey regWPS =
                         Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\App Paths\wpp.exe");
@@ -94,7 +94,7 @@ namespace PrepareLesson.Managers
                     }
                     if (regWPS == null)
                     {
-                        return gIsOffice;
+                        return officeError;
                     }
                     else
                     {
@@ -104,7 +104,7 @@ namespace PrepareLesson.Managers
                         regWPS.Close();
                         if (string.IsNullOrEmpty(strPath))
                         {
-                            return gIsOffice;
+                            return officeError;
                         }
                         else
                         {
@@ -164,7 +164,7 @@ namespace PrepareLesson.Managers
         {
             try
             {
-                var gIsOffice = string.Empty;
+                var officeError = string.Empty;
                 string strPath = string.Empty;
                 string officePathRegistry = string.Empty;
                 RegistryKey reg =
@@ -172,14 +172,14 @@ namespace PrepareLesson.Managers
                         @"SOFTWARE\Microsoft\Windows\CurrentVersion\App Paths\Winword.exe");
                 if (reg == null)
                 {
-                    gIsOffice = "您的电脑系统未安装office，为保证您能正常使用编辑功能，请先安装office2010及以上版本。office安装问题，可加QQ群123456789咨询。";
+                    officeError = "您的电脑系统未安装office，为保证您能正常使用编辑功能，请先安装office2010及以上版本。office安装问题，可加QQ群123456789咨询。";
                 }
                 else
                 {
                     strPath = reg.GetValue("Path")?.ToString();
                     if (string.IsNullOrEmpty(strPath))
                     {
-                        gIsOffice = "您的电脑系统未安装office，为保证您能正常使用编辑功能，请先安装office2010及以上版本。office安装问题，可加QQ群123456789咨询。";
+                        officeError = "您的电脑系统未安装office，为保证您能正常使用编辑功能，请先安装office2010及以上版本。office安装问题，可加QQ群123456789咨询。";
                     }
                     else
                     {
@@ -191,18 +191,18 @@ namespace PrepareLesson.Managers
                         int version;
                         if (!int.TryParse(officeVersion, out version))
                         {
-                            gIsOffice = "您安装的office版本过低，为保证您能正常使用编辑功能，在PPT和Word中引用示例平台资源，请您将office升级为2010及以上版本。office安装问题，可加QQ群123456789咨询。";
+                            officeError = "您安装的office版本过低，为保证您能正常使用编辑功能，在PPT和Word中引用示例平台资源，请您将office升级为2010及以上版本。office安装问题，可加QQ群123456789咨询。";
                         }
                         else if (version < 14)
                         {
-                            gIsOffice = "您安装的office版本过低，为保证您能正常使用编辑功能，在PPT和Word中引用示例平台资源，请您将office升级为2010及以上版本。office安装问题，可加QQ群123456789咨询。";
+                            officeError = "您安装的office版本过低，为保证您能正常使用编辑功能，在PPT和Word中引用示例平台资源，请您将office升级为2010及以上版本。office安装问题，可加QQ群123456789咨询。";
                         }
                     }
                 }
                 reg?.Close();
 
                 var appPath = string.Empty;
-                if (!string.IsNullOrEmpty(gIsOffice))
+                if (!string.IsNullOrEmpty(officeError))
                 {
                     RegistryKey regWPS =
                         Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\App Paths\wps.exe");
@@ -212,7 +212,7 @@ namespace PrepareLesson.Managers
                     }
                     if (regWPS == null)
                     {
-                        return gIsOffice;
+                        return officeError;
                     }
                     else
                     {
@@ -220,7 +220,7 @@ namespace PrepareLesson.Managers
                         regWPS.Close();
                         if (string.IsNullOrEmpty(strPath))
                         {
-                            return gIsOffice;
+                            return officeError;
                         }
                         else
                         {

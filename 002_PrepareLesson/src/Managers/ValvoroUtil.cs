@@ -233,12 +233,12 @@ namespace PrepareLesson.Managers
         /// <returns></returns>
         public async static Task<string> HttpClientPost(string url, Dictionary<string, string> datas, bool parm = false, bool ensureSuccess = false, int timeout = DEFAULT_TIMEOUT)
         {
-            string parmts = url;
+            string requestUrl = url;
             // With parm set, the data goes in the query string and the POST body stays null; datas
             // must not be null in either mode.
             if (parm && datas.Any())
             {
-                parmts = parmts + "?" + GetWebStyleFormData(datas);
+                requestUrl = requestUrl + "?" + GetWebStyleFormData(datas);
             }
             System.Net.Http.HttpContent httpContent = null;
             if (!parm)
@@ -252,7 +252,7 @@ namespace PrepareLesson.Managers
 
             try
             {
-                System.Net.Http.HttpResponseMessage response = await httpClient.PostAsync(parmts, httpContent).ConfigureAwait(false);
+                System.Net.Http.HttpResponseMessage response = await httpClient.PostAsync(requestUrl, httpContent).ConfigureAwait(false);
                 if (ensureSuccess)
                 {
                     response.EnsureSuccessStatusCode();
@@ -431,17 +431,15 @@ namespace PrepareLesson.Managers
         public static string GetPrepareLessonDir(string name = "")
         {
             var dir = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
-            var robotDir = string.Empty;
-
             // With no name this returns the Documents folder itself; otherwise the folder is
             // created under it if missing.
-            robotDir = string.IsNullOrEmpty(name) ? dir : dir + "\\" + name;
+            var lessonDir = string.IsNullOrEmpty(name) ? dir : dir + "\\" + name;
 
-            if (!Directory.Exists(robotDir))
+            if (!Directory.Exists(lessonDir))
             {
-                Directory.CreateDirectory(robotDir);
+                Directory.CreateDirectory(lessonDir);
             }
-            return robotDir;
+            return lessonDir;
         }
 
         //文件是否存在

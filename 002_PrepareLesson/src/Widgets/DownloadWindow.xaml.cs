@@ -50,10 +50,10 @@ namespace PrepareLesson.Widgets
         }
         private void StartAnime()
         {
-            RotateTransform transform1 = new RotateTransform(0, 28, 28);
-            DoubleAnimation doubleAnimation1 = new DoubleAnimation(0, 360, TimeSpan.FromSeconds(10));
-            doubleAnimation1.RepeatBehavior = RepeatBehavior.Forever;
-            transform1.BeginAnimation(RotateTransform.AngleProperty, doubleAnimation1);
+            RotateTransform transform = new RotateTransform(0, 28, 28);
+            DoubleAnimation animation = new DoubleAnimation(0, 360, TimeSpan.FromSeconds(10));
+            animation.RepeatBehavior = RepeatBehavior.Forever;
+            transform.BeginAnimation(RotateTransform.AngleProperty, animation);
         }
         private void DownloadFile(object o)
         {

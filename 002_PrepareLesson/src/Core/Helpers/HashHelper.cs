@@ -76,7 +76,7 @@ namespace PrepareLesson.Core.Helpers
         private static byte[] HashData(Stream stream, HashAlgorithms algName)
         {
             // A new algorithm instance is created per call and not disposed.
-            return CreateHashAlgorithm(algName).ComputeHash(stream); ;
+            return CreateHashAlgorithm(algName).ComputeHash(stream);
         }
 
         /// <summary>

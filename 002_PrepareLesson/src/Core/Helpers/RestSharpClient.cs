@@ -213,7 +213,7 @@ namespace PrepareLesson.Core.Helpers
             }
             // The response is returned whatever its status; only the log records failures, so
             // callers must check IsSuccessful themselves.
-            return await ExecuteAsync<T>(request, cancellationToken).ConfigureAwait(false); ;
+            return await ExecuteAsync<T>(request, cancellationToken).ConfigureAwait(false);
         }
 
         /// <summary>
