@@ -149,7 +149,7 @@ namespace PrepareLesson.Widgets
             var message = "网络异常";
             if (_ShowTips)
             {
-                new TipWindow(TipOptions.GetTipOption(TipType.ERROR, message, Theme.LIGHT, 3000, false)).Show();
+                new TipWindow(TipOptions.GetTipOption(TipType.ERROR, message, Theme.LIGHT, DefaultOptions.TIME, false)).Show();
             }
         }
 

@@ -125,18 +125,16 @@ namespace PrepareLesson.Core.Helpers
             var addresses = new List<string>();
             try
             {
-                var str = string.Empty;
-                using (var mc = new ManagementClass("Win32_NetworkAdapterConfiguration"))
-                using (var instances = mc.GetInstances())
+                using (var adapterClass = new ManagementClass("Win32_NetworkAdapterConfiguration"))
+                using (var instances = adapterClass.GetInstances())
                 {
-                    foreach (var o in instances)
+                    foreach (var adapter in instances)
                     {
                         // Adapters without an IP binding are skipped so virtual or disabled ones do
                         // not supply the MAC.
-                        if ((bool)o["IPEnabled"])
+                        if ((bool)adapter["IPEnabled"])
                         {
-                            str = o["MacAddress"].ToString();
-                            addresses.Add(str);
+                            addresses.Add(adapter["MacAddress"].ToString());
                         }
                     }
                 }
