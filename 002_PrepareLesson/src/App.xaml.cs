@@ -25,7 +25,7 @@ namespace PrepareLesson
         {
             bool createNew;
             _appMutex = new Mutex(true, "9F772A05-FA9E-4C10-BF7B-98FE0102C600", out createNew);
-            DispatcherUnhandledException += new DispatcherUnhandledExceptionEventHandler(App_DispatcherUnhandledException);
+            DispatcherUnhandledException += App_DispatcherUnhandledException;
             TaskScheduler.UnobservedTaskException += TaskScheduler_UnobservedTaskException;
             AppDomain.CurrentDomain.UnhandledException += CurrentDomain_UnhandledException;
             log4net.Config.XmlConfigurator.Configure();
